@@ -1,0 +1,77 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using fCMS.Session;
+
+namespace fCMS.Web
+{
+	/// <summary>
+	/// Summary description for Global.
+	/// </summary>
+	public class Global : System.Web.HttpApplication
+	{
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+		public Global()
+		{
+			InitializeComponent();
+		}	
+		
+		protected void Application_Start(Object sender, EventArgs e)
+		{
+
+		}
+		protected void Session_Start(Object sender, EventArgs e)
+		{
+			// Each new ASP.NET session gets an fCMS session entry under the same SessionID. Later
+			// lookups by hash code depend on this.
+			SessionHelper.CreateNewSession(Session.SessionID);
+		}
+		protected void Application_BeginRequest(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_EndRequest(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_AuthenticateRequest(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_Error(Object sender, EventArgs e)
+		{
+			Exception objErr = Server.GetLastError().GetBaseException();
+		}
+
+		protected void Session_End(Object sender, EventArgs e)
+		{
+            // Drops the entry created in Session_Start. ASP.NET raises Session_End only for
+            // in-process session state, so other modes leave entries behind.
+            SessionHelper.RemoveSession(Session.SessionID);
+        }
+
+		protected void Application_End(Object sender, EventArgs e)
+		{
+				
+		}
+			
+		#region Web Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.components = new System.ComponentModel.Container();
+		}
+		#endregion
+	}
+}
