@@ -271,7 +271,7 @@ namespace fCMS.Commands
 					}
 					return MessageBuilder.getUploadXmlError(Response);
 				}
-				return MessageBuilder.getXmlError(ErrorCodes.AccessDenied);
+				return MessageBuilder.getUploadXmlError(ErrorCodes.AccessDenied);
 			}
 			return MessageBuilder.getXmlError(ErrorCodes.FatalException);
 		}

@@ -292,6 +292,9 @@ namespace fCMS.Storage
 			string folderPath = getFolder(folderName);
 			if(!isUnderRoot(folderPath))
 				return ErrorCodes.AccessDenied;
+			// Other spellings of the root, such as "//" or "\", are refused as well.
+			if(Path.GetFullPath(folderPath) == Path.GetFullPath(getFolder("/")))
+				return ErrorCodes.CantDeleteRoot;
 			if(!Directory.Exists(folderPath))
 				return ErrorCodes.ErrorOpenningDir;
 			try
