@@ -120,12 +120,10 @@ namespace fCMS.Tests
 			Assert.Contains("name=\"keep.txt\"", Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", reader.HashCode, "")));
 			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", new Upload(), reader.HashCode)));
 
+			// A SID that names no session is refused through the page in FileBrowserTests and LoginContentTests.
 			reader.LogOut();
-			foreach (string sid in new[] { reader.HashCode, "nosuchsession" })
-			{
-				Assert.Equal(denied, Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", sid, "")));
-				Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", new Upload(), sid)));
-			}
+			Assert.Equal(denied, Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", reader.HashCode, "")));
+			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", new Upload(), reader.HashCode)));
 			Assert.Equal(new[] { "keep.txt", "new.txt" }, Directory.GetFiles(files, "*.txt").Select(Path.GetFileName).OrderBy(n => n));
 			Assert.True(Directory.Exists(Path.Combine(files, "keep")));
 			Assert.False(Directory.Exists(Path.Combine(files, "made")));
