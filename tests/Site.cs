@@ -27,7 +27,8 @@ namespace fCMS.Tests
 
 		public Site()
 		{
-			int port = FreePort(), fastcgiPort = FreePort();
+			int[] ports = FreePorts(2);
+			int port = ports[0], fastcgiPort = ports[1];
 			Address = "http://127.0.0.1:" + port + "/Index.aspx";
 			var start = new ProcessStartInfo("bash", "\"" + Path.Combine(Repo, "start.sh") + "\"") { UseShellExecute = false };
 			start.EnvironmentVariables["PORT"] = port.ToString();
@@ -69,15 +70,10 @@ namespace fCMS.Tests
 			return (string)(await PostAsync(client, "<fb action=\"login\" username=\"admin\" password=\"admin\"/>")).Attribute("SID");
 		}
 
-		/// <summary>The message config.xml gives for an error code.</summary>
-		public static string Message(string root, string key)
-		{
-			return XDocument.Load(Path.Combine(root, "config", "config.xml")).Descendants("e").Single(e => (string)e.Attribute("key") == key).Value;
-		}
-
+		/// <summary>The message the site's config.xml gives for an error code.</summary>
 		public string Message(string key)
 		{
-			return Message(Root, key);
+			return XDocument.Load(Path.Combine(Root, "config", "config.xml")).Descendants("e").Single(e => (string)e.Attribute("key") == key).Value;
 		}
 
 		/// <summary>A copy of src/Web in a new temporary folder.</summary>
@@ -85,9 +81,9 @@ namespace fCMS.Tests
 		{
 			string web = Path.Combine(Repo, "src", "Web");
 			string root = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(root);
 			foreach (string dir in Directory.GetDirectories(web, "*", SearchOption.AllDirectories))
 				Directory.CreateDirectory(root + dir.Substring(web.Length));
-			Directory.CreateDirectory(root);
 			foreach (string file in Directory.GetFiles(web, "*", SearchOption.AllDirectories))
 				File.Copy(file, root + file.Substring(web.Length));
 			return root;
@@ -101,13 +97,15 @@ namespace fCMS.Tests
 			return dir;
 		}
 
-		private static int FreePort()
+		private static int[] FreePorts(int count)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
+			TcpListener[] listeners = Enumerable.Range(0, count).Select(i => new TcpListener(IPAddress.Loopback, 0)).ToArray();
+			foreach (TcpListener listener in listeners)
+				listener.Start();
+			int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+			foreach (TcpListener listener in listeners)
+				listener.Stop();
+			return ports;
 		}
 
 		public void Dispose()
