@@ -65,10 +65,10 @@ namespace fCMS.Tests
 				FileHelper.CreateFolder(name + "/made");
 				Assert.False(Directory.Exists(Path.Combine(root, "made")), name);
 				FileHelper.DeleteFile("outside.txt", name);
-				FileHelper.DeleteFile("..\\outside.txt", "/");
 				FileHelper.DeleteFolder(name + "/outdir");
 				FileHelper.SaveFile(new BrowserInfo("path", "../written.txt", name, "", new Upload(), ""));
 			}
+			FileHelper.DeleteFile("..\\outside.txt", "/");
 			Assert.True(File.Exists(Path.Combine(root, "outside.txt")));
 			Assert.True(Directory.Exists(Path.Combine(root, "outdir")));
 			Assert.False(File.Exists(Path.Combine(root, "written.txt")));
