@@ -89,7 +89,10 @@ namespace fCMS.Tests
 		public async Task DeletesAFile()
 		{
 			string file = Make("gone.txt", "x");
-			XElement answer = await CommandAsync("action=\"delete\" filename=\"gone.txt\" folder=\"/\"");
+			Make("other");
+			XElement answer = await CommandAsync("action=\"delete\" filename=\"../gone.txt\" folder=\"/other\"");
+			Assert.Equal(site.Message("AccessDenied"), (string)answer.Attribute("errorMsg"));
+			answer = await CommandAsync("action=\"delete\" filename=\"gone.txt\" folder=\"/\"");
 			Assert.Equal("file", (string)answer.Attribute("deleted"));
 			Assert.False(File.Exists(file));
 		}
@@ -146,6 +149,8 @@ namespace fCMS.Tests
 			await AssertRefusedAsync(await UploadAsync(client, query, "run.exe", new byte[] { 1 }), HttpStatusCode.UnsupportedMediaType, "ExtensionBlocked");
 			await AssertRefusedAsync(await UploadAsync(client, query, "big.txt", new byte[maxsize + 1]), HttpStatusCode.NotAcceptable, "FileSizeOverflow");
 			await AssertRefusedAsync(await UploadAsync(site.NewClient(), "path=/refused/&SID=bogus", "anon.txt", new byte[] { 1 }), HttpStatusCode.Forbidden, "AccessDenied");
+			await AssertRefusedAsync(await UploadAsync(client, "path=/refused/&SID=" + sid, "../above.txt", new byte[] { 1 }), HttpStatusCode.Forbidden, "AccessDenied");
+			Assert.False(File.Exists(Path.Combine(files, "above.txt")));
 			Assert.Equal(new[] { "there.txt" }, Directory.GetFiles(Path.Combine(files, "refused")).Select(Path.GetFileName));
 		}
 	}

@@ -33,11 +33,9 @@ namespace fCMS.Tests
 			Directory.Delete(root, true);
 		}
 
-		/// <summary>An uploaded file's stream, which stays open when the reader that saved it is closed, as the page's does.</summary>
-		private class Upload : MemoryStream
+		private static MemoryStream Upload()
 		{
-			public Upload() : base(new byte[] { 1 }) { }
-			public override void Close() { }
+			return new MemoryStream(new byte[] { 1 });
 		}
 
 		private static readonly string[] escapes = { "..", "/..", "/../", "\\..\\", "//..//..", "\\\\..\\\\..", "/./../" };
@@ -66,7 +64,7 @@ namespace fCMS.Tests
 				Assert.False(Directory.Exists(Path.Combine(root, "made")), name);
 				FileHelper.DeleteFile("outside.txt", name);
 				FileHelper.DeleteFolder(name + "/outdir");
-				FileHelper.SaveFile(new BrowserInfo("path", "../written.txt", name, "", new Upload(), ""));
+				FileHelper.SaveFile(new BrowserInfo("path", "../written.txt", name, "", Upload(), ""));
 			}
 			FileHelper.DeleteFile("..\\outside.txt", "/");
 			Assert.True(File.Exists(Path.Combine(root, "outside.txt")));
@@ -94,7 +92,7 @@ namespace fCMS.Tests
 			XmlDocument config = new XmlDocument();
 			config.Load(SettingsInfo.GetConfigXml());
 			XmlNode group = config.SelectSingleNode("//config/group");
-			foreach (string name in new[] { "uploaders", "readers" })
+			foreach (string name in new[] { "uploaders", "readers", "writers" })
 			{
 				XmlElement copy = (XmlElement)group.CloneNode(true);
 				copy.SetAttribute("name", name);
@@ -102,28 +100,41 @@ namespace fCMS.Tests
 				copy.SelectSingleNode("filebrowser/delete").InnerText = "false";
 				config.DocumentElement.InsertAfter(copy, group);
 			}
+			// Uploaders may only read in /keep; writers edit content and have no file browser.
+			XmlNode keep = config.SelectSingleNode("//group[@name='uploaders']/filebrowser").CloneNode(true);
+			keep.SelectSingleNode("root").InnerText = "/keep";
+			keep.SelectSingleNode("upload").InnerText = "false";
+			config.SelectSingleNode("//group[@name='uploaders']").AppendChild(keep);
+			XmlNode writers = config.SelectSingleNode("//group[@name='writers']");
+			writers.RemoveChild(writers.SelectSingleNode("filebrowser"));
 			config.Save(SettingsInfo.GetConfigXml());
 			File.WriteAllText(SettingsInfo.GetUserXml(), "<users><group name=\"uploaders\"><list><user name=\"up\" password=\"u\"/></list></group>" +
-				"<group name=\"readers\"><list><user name=\"read\" password=\"r\"/></list></group></users>");
+				"<group name=\"readers\"><list><user name=\"read\" password=\"r\"/></list></group>" +
+				"<group name=\"writers\"><list><user name=\"write\" password=\"w\"/></list></group></users>");
 			Directory.CreateDirectory(Path.Combine(files, "keep"));
 			File.WriteAllText(Path.Combine(files, "keep.txt"), "x");
 			string denied = MessageBuilder.getXmlError(ErrorCodes.AccessDenied).DocumentElement.OuterXml;
 			string uploadDenied = MessageBuilder.getUploadXmlError(ErrorCodes.AccessDenied).DocumentElement.OuterXml;
 
 			string up = LogIn("up", "u").HashCode;
-			Assert.Contains("status=\"200\"", Run(new BrowserInfo("path", "new.txt", "/", "", new Upload(), up)));
+			Assert.Contains("status=\"200\"", Run(new BrowserInfo("path", "new.txt", "/", "", Upload(), up)));
 			Assert.Equal(denied, Run(new BrowserInfo("delete", "keep.txt", "/", "", up, "")));
 			Assert.Equal(denied, Run(new BrowserInfo("delete", "", "/keep", "", up, "")));
 			Assert.Equal(denied, Run(new BrowserInfo("createDir", "", "/made", "", up, "")));
+			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "new.txt", "/keep", "", Upload(), up)));
+
+			string writer = LogIn("write", "w").HashCode;
+			Assert.Equal(denied, Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", writer, "")));
+			Assert.Equal(denied, Run(new BrowserInfo("delete", "keep.txt", "/", "", writer, "")));
 
 			UserInfo reader = LogIn("read", "r");
 			Assert.Contains("name=\"keep.txt\"", Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", reader.HashCode, "")));
-			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", new Upload(), reader.HashCode)));
+			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", Upload(), reader.HashCode)));
 
 			// A SID that names no session is refused through the page in FileBrowserTests and LoginContentTests.
 			reader.LogOut();
 			Assert.Equal(denied, Run(new BrowserInfo("getFoldersAndFiles", "", "/", "txt", reader.HashCode, "")));
-			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", new Upload(), reader.HashCode)));
+			Assert.Equal(uploadDenied, Run(new BrowserInfo("path", "other.txt", "/", "", Upload(), reader.HashCode)));
 			Assert.Equal(new[] { "keep.txt", "new.txt" }, Directory.GetFiles(files, "*.txt").Select(Path.GetFileName).OrderBy(n => n));
 			Assert.True(Directory.Exists(Path.Combine(files, "keep")));
 			Assert.False(Directory.Exists(Path.Combine(files, "made")));

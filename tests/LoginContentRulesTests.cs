@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
+using fCMS.Commands;
 using fCMS.Content;
 using fCMS.Security;
+using fCMS.Session;
 using fCMS.Settings;
 using Xunit;
 
@@ -61,6 +65,22 @@ namespace fCMS.Tests
 			Assert.Equal(new[] { Tuple.Create("/up", FilePermissions.Upload), Tuple.Create("/del", FilePermissions.Delete) }, Permissions(other));
 			Assert.False(other.EditContent);
 			Assert.Equal(FilePermissions.Upload, other.GetPermission("/sub"));
+			XmlElement answer = new CommandHelper(new LoginInfo(new UserInfo { UserName = "other", Password = "p" })).ExecuteCommand().DocumentElement;
+			Assert.Equal("imgRoot/up", answer.GetAttribute("root"));
+		}
+
+		[Fact]
+		public void SessionsBearConcurrentRequests()
+		{
+			Parallel.For(0, 4, i =>
+			{
+				for (int n = 0; n < 2000; n++)
+				{
+					UserInfo user = SessionHelper.CreateNewSession(Guid.NewGuid().ToString());
+					Assert.Same(user, SessionHelper.GetSession(user.HashCode));
+					SessionHelper.RemoveSession(user);
+				}
+			});
 		}
 
 		[Fact]

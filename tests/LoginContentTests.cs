@@ -90,6 +90,8 @@ namespace fCMS.Tests
 			await site.PostAsync(client, "<fb action=\"logout\" SID=\"" + sid + "\"/>");
 			answer = await EditAsync(sid, "<news><field path=\"headline\"><page n=\"3\">Late</page></field></news>");
 			Assert.Equal(site.Message("NotAuthorized"), (string)answer.Attribute("errorMsg"));
+			answer = await EditAsync("", "<news><field path=\"headline\"><page n=\"3\">Late</page></field></news>");
+			Assert.Equal(site.Message("NotAuthorized"), (string)answer.Attribute("errorMsg"));
 			Assert.Equal(edited, File.ReadAllText(store));
 		}
 

@@ -142,7 +142,7 @@ namespace fCMS.Commands
 		{
 			if (commandinfo is BrowserInfo)
 			{
-				if (IsAuthenticated(commandInfo))
+				if (IsAuthenticated(commandInfo) && IsAuthorized(commandInfo))
 				{
 					BrowserInfo info = (commandinfo as BrowserInfo);
 					ErrorCodes Response = ErrorCodes.AccessDenied;
@@ -177,7 +177,7 @@ namespace fCMS.Commands
 		{
 			if (commandinfo is BrowserInfo)
 			{
-				if (IsAuthenticated(commandInfo))
+				if (IsAuthenticated(commandInfo) && IsAuthorized(commandInfo))
 				{
 					BrowserInfo info = (commandinfo as BrowserInfo);
 					ErrorCodes Response = ErrorCodes.AccessDenied;
@@ -212,7 +212,7 @@ namespace fCMS.Commands
 		{
 			if (commandinfo is BrowserInfo)
 			{
-				if (IsAuthenticated(commandInfo))
+				if (IsAuthenticated(commandInfo) && IsAuthorized(commandInfo))
 				{
 					BrowserInfo info = (commandinfo as BrowserInfo);
 					ErrorCodes Response = ErrorCodes.AccessDenied;
@@ -342,7 +342,7 @@ namespace fCMS.Commands
 				ContentInfo info = (commandInfo as ContentInfo);
 				if (SettingsInfo.UseAuthentication) 
 				{
-					if (info.UserInformation.Logged)
+					if (info.UserInformation != null && info.UserInformation.Logged)
 					{
 						if (commandInfo.UserInformation.EditContent)
 						{

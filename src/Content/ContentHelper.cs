@@ -70,7 +70,7 @@ namespace fCMS.Content
 						{
 							type = "<type>";
 						}
-						type		+= "<field path=\"" + path + "\"/>";
+						type		+= "<field path=\"" + System.Security.SecurityElement.Escape(path) + "\"/>";
 					}
 				}
 				

@@ -29,7 +29,7 @@ namespace fCMS.Messages
 		public static XmlDocument getXmlError(ErrorCodes errorCode)
 		{
 			XmlDocument err = new XmlDocument();
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"error\" errorMsg=\"" + getErrorMessage(errorCode) + "\"/>";
+			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"error\" errorMsg=\"" + EscapeAttribute(getErrorMessage(errorCode)) + "\"/>";
 			err.LoadXml(strXmlErr);
 			return err;
 		}
@@ -106,7 +106,7 @@ namespace fCMS.Messages
 			}
 
 			XmlDocument err = new XmlDocument();
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"" + status.ToString() + "\" errorMsg=\"" + getErrorMessage(errorCode) + "\"/>";
+			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"" + status.ToString() + "\" errorMsg=\"" + EscapeAttribute(getErrorMessage(errorCode)) + "\"/>";
 			err.LoadXml(strXmlErr);
 			return err;
 		}
@@ -131,6 +131,9 @@ namespace fCMS.Messages
 						" allowDelete=\"" + allowDelete.ToString().ToLower() + "\"" + 
 						" allowUpload=\"" + allowUpload.ToString().ToLower() + "\"" +
 						" allowPreview=\"" + allowPreview.ToString().ToLower() + "\"";
+					// One element holds each attribute once, so the first entry that allows anything
+					// is the one given.
+					break;
 				}
 			}
 

@@ -48,7 +48,7 @@ namespace fCMS.Parsers
 				return null;
 			}
 
-			XmlNode root = doc.FirstChild;
+			XmlNode root = doc.DocumentElement;
 			if (root == null)
 			{
 				return null;

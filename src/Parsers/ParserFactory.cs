@@ -41,11 +41,11 @@ namespace fCMS.Parsers
 				try
 				{
 					doc.Load( Request.InputStream );
-					if (doc.FirstChild.SelectSingleNode("@action") != null)
+					if (doc.DocumentElement.SelectSingleNode("@action") != null)
 					{
 						string action = string.Empty;						
 						Request.InputStream.Seek(0, SeekOrigin.Begin);
-						action = doc.FirstChild.SelectSingleNode("@action").InnerText;
+						action = doc.DocumentElement.SelectSingleNode("@action").InnerText;
 						if (action.ToUpper() == "LOGIN" || action.ToUpper() == "LOGOUT")
 						{
 							parser = new FlashLoginParser();

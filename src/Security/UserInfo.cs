@@ -160,19 +160,29 @@ namespace fCMS.Security
 
 		public FilePermissions GetPermission(string foldername)
 		{
-
-			string folder = RootFolder.FolderName + foldername;
+			if (RootFolder == null)
+			{
+				return FilePermissions.None;
+			}
+			// Both sides end with one slash, so "/a" matches "/a/b" but not "/ab".
+			string folder = RootFolder.FolderName + foldername + "/";
+			while (folder.IndexOf("//") >= 0)
+			{
+				folder = folder.Replace("//", "/");
+			}
 			FilePermissions permission = FilePermissions.None;
+			int matched = -1;
+			// The most specific folder wins, so a subfolder's entry outranks the root's.
 			foreach (PermissionInfo p in this.Permissions)
 			{
-				string f = p.FolderName.ToUpper();
-				if (folder.Length >= p.FolderName.Length)
+				string f = (p.FolderName + "/").Replace("//", "/").ToUpper();
+				if (folder.Length >= f.Length)
 				{
 					string rel = folder.Substring(0, f.Length).ToUpper();
-					if ( f == rel  && p.Permissions != FilePermissions.None )
+					if ( f == rel  && p.Permissions != FilePermissions.None && f.Length > matched )
 					{
 						permission = p.Permissions;
-						break;
+						matched = f.Length;
 					}
 				}
 			}

@@ -16,6 +16,9 @@ namespace fCMS.Session
 	public class SessionHelper
 	{
 		
+		/// <summary>
+		/// Every request reads or changes this list, so each use of it holds its lock.
+		/// </summary>
 		private static ArrayList list = new ArrayList();
 		
 		private SessionHelper()
@@ -34,7 +37,10 @@ namespace fCMS.Session
 			string crc = g.ToString().Replace("-","");
 			UserInfo info = new UserInfo(sessionID,crc);
 
-			list.Add( info );
+			lock (list)
+			{
+				list.Add( info );
+			}
 			return info;
 		}// CreateNewSession
 
@@ -44,12 +50,15 @@ namespace fCMS.Session
 		/// <param name="sessionID">The id of the session.</param>
 		public static void RemoveSession(string sessionID)
 		{
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.SessionID == sessionID)
+				foreach(UserInfo o in list)
 				{
-					list.Remove( o ); 
-					break;
+					if (o.SessionID == sessionID)
+					{
+						list.Remove( o ); 
+						break;
+					}
 				}
 			}
 		}// RemoveSession
@@ -71,12 +80,15 @@ namespace fCMS.Session
 		public static bool UserExists(string sessionID)
 		{
 			bool exists = false;
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.SessionID == sessionID)
+				foreach(UserInfo o in list)
 				{
-					exists = true; 
-					break;
+					if (o.SessionID == sessionID)
+					{
+						exists = true; 
+						break;
+					}
 				}
 			}
 			return exists;
@@ -100,12 +112,15 @@ namespace fCMS.Session
 		public static UserInfo GetSession(string hashCode)
 		{
 			UserInfo info = null;
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.HashCode == hashCode)
+				foreach(UserInfo o in list)
 				{
-					info = o; 
-					break;
+					if (o.HashCode == hashCode)
+					{
+						info = o; 
+						break;
+					}
 				}
 			}
 			return info;
@@ -114,12 +129,15 @@ namespace fCMS.Session
 		public static UserInfo GetUser( string sessionId)
 		{
 			UserInfo info=null;
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.SessionID == sessionId)
+				foreach(UserInfo o in list)
 				{
-					info = o; 
-					break;
+					if (o.SessionID == sessionId)
+					{
+						info = o; 
+						break;
+					}
 				}
 			}
 			return info;
@@ -128,13 +146,16 @@ namespace fCMS.Session
 		public static UserInfo UpdateUser(UserInfo userInfo, string sessionId)
 		{
 			UserInfo info=null;
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.SessionID == sessionId)
+				foreach(UserInfo o in list)
 				{
-					o.Assign( userInfo );
-					info = o;
-					break;
+					if (o.SessionID == sessionId)
+					{
+						o.Assign( userInfo );
+						info = o;
+						break;
+					}
 				}
 			}
 			return info;
@@ -143,13 +164,16 @@ namespace fCMS.Session
 		public static UserInfo UpdateSession( UserInfo userInfo, string hashCode)
 		{
 			UserInfo info=null;
-			foreach(UserInfo o in list)
+			lock (list)
 			{
-				if (o.HashCode == hashCode)
+				foreach(UserInfo o in list)
 				{
-					o.Assign( userInfo );
-					info = o;
-					break;
+					if (o.HashCode == hashCode)
+					{
+						o.Assign( userInfo );
+						info = o;
+						break;
+					}
 				}
 			}
 			return info;
@@ -167,11 +191,14 @@ namespace fCMS.Session
 			get
 			{			
 				int logged = 0;
-				foreach (UserInfo o in list)
+				lock (list)
 				{
-					if (o.Logged)
+					foreach (UserInfo o in list)
 					{
-						logged++;
+						if (o.Logged)
+						{
+							logged++;
+						}
 					}
 				}
 				return logged;

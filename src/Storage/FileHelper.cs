@@ -157,7 +157,9 @@ namespace fCMS.Storage
 				// Each folder entry comes before the entries found inside it, so the list is in
 				// depth-first order.
 				list.Add(new DirItemInfo(cleanFolderName(processFol)));
-				list = ScanRecursive(processFol, filterName, list);
+				// A folder whose name the dot cleaning changes is not found, so the list gathered so
+				// far is kept.
+				list = ScanRecursive(processFol, filterName, list) ?? list;
 			}
 
 			// Each comma-separated extension is its own search. A file that matches two filters is
@@ -241,7 +243,9 @@ namespace fCMS.Storage
 
 			string folderPath = getFolder(folderName);
 			string tmpPath = folderPath+fileName;
-			if(!isUnderRoot(tmpPath))
+			// The file must stand in the folder whose permission was checked, so its name may hold
+			// no separator.
+			if(!isUnderRoot(tmpPath) || fileName.IndexOfAny(new char[] {'/', '\\'}) >= 0)
 				return ErrorCodes.AccessDenied;
 			if(!File.Exists(tmpPath))
 				return ErrorCodes.FileNotFound;
@@ -407,13 +411,16 @@ namespace fCMS.Storage
 					stream.Seek(0, SeekOrigin.Begin);
 					int size = (int) stream.Length;
 
-					BinaryReader binaryReader = new BinaryReader(stream);
+					// The reader leaves the upload's stream open, so it can be rewound below.
+					BinaryReader binaryReader = new BinaryReader(stream, System.Text.Encoding.UTF8, true);
 					byte[] ContentData = binaryReader.ReadBytes(size);
 				
-					FileStream fileStream = new FileStream(fileName, FileMode.CreateNew, FileAccess.Write);			
-					fileStream.Write(ContentData, 0, size);
-					fileStream.Flush();
-					fileStream.Close();
+					using(FileStream fileStream = new FileStream(fileName, FileMode.CreateNew, FileAccess.Write))
+					{
+						fileStream.Write(ContentData, 0, size);
+						fileStream.Flush();
+						fileStream.Close();
+					}
 					binaryReader.Close();
 					stream.Seek(0, SeekOrigin.Begin);
                     return ErrorCodes.Success;
@@ -460,7 +467,8 @@ namespace fCMS.Storage
 				{
 					string folderPath = getFolder(commandInfo.UserInformation.RootFolder.FolderName + (commandInfo as BrowserInfo).FolderName);
 					string fileName = folderPath + (commandInfo as BrowserInfo).FileName;
-					if(!isUnderRoot(fileName))
+					// As in DeleteFile, the file stays in the folder whose permission was checked.
+					if(!isUnderRoot(fileName) || (commandInfo as BrowserInfo).FileName.IndexOfAny(new char[] {'/', '\\'}) >= 0)
 						return ErrorCodes.AccessDenied;
 
 					return FlushFile(fileName, (commandInfo as BrowserInfo).FileStream);
