@@ -124,22 +124,22 @@ namespace fCMS.Content
 			{
 				XmlDocument xmlContentStore		= new XmlDocument();
 				System.IO.StreamReader file		= System.IO.File.OpenText(SettingsInfo.GetContentXml());
-				string xt						= file.ReadToEnd();
+				string storedText				= file.ReadToEnd();
 				file.Close();
-				if (xt.Length == 0) {
+				if (storedText.Length == 0) {
 					xmlContentStore.LoadXml(xmlDeclaration + "<content/>");
 				}
 				else {
 					xmlContentStore.Load(SettingsInfo.GetContentXml());		
 				}	
 				
-				XmlNodeList exclusions			= xmlContentStore.SelectNodes("//field");
-				XmlNodeList oldContents			= contentInfo.ParseContent();
+				XmlNodeList storedFields		= xmlContentStore.SelectNodes("//field");
+				XmlNodeList newFields			= contentInfo.ParseContent();
 				
 				ArrayList oldNodes				= new ArrayList();
 				ArrayList newNodes				= new ArrayList();
 
-				foreach (XmlNode node in exclusions) 
+				foreach (XmlNode node in storedFields) 
 				{
 					string nodePath		= node.SelectSingleNode("@path").InnerText;
 					string nodeParent	= node.ParentNode.Name;
@@ -150,7 +150,7 @@ namespace fCMS.Content
 
 				oldNodes.Sort();
 				
-				foreach (XmlNode node in oldContents) 
+				foreach (XmlNode node in newFields) 
 				{
 					string nodePath		= node.SelectSingleNode("@path").InnerText;
 					string nodeParent	= node.ParentNode.Name;
@@ -163,18 +163,18 @@ namespace fCMS.Content
 				
 				foreach (FieldInfo fi in newNodes)
 				{
-					bool addNew = false;
+					bool updated = false;
 					for (int i = 0; i < oldNodes.Count; i++)
 					{
 						FieldInfo op = oldNodes[i] as FieldInfo;
 						if (fi.ParentNode == op.ParentNode && fi.NodeName == op.NodeName)
 						{
 							(oldNodes[i] as FieldInfo).UpdateContent(fi.NodeContent);
-							addNew = true;
+							updated = true;
 							break;
 						}
 					}
-					if (addNew == false)
+					if (updated == false)
 					 oldNodes.Add(fi);
 				}
 				returnString += "<content>";

@@ -82,16 +82,16 @@ namespace fCMS.Content
 				XmlNodeList innerList = newDoc.SelectNodes("//page[@n='" + pageID + "']");
 				if (innerList.Count > 0) 
 				{
-					foreach (XmlNode i_node in innerList)
+					foreach (XmlNode oldPage in innerList)
 					{
-						string excl	= i_node.OuterXml;
+						string oldXml	= oldPage.OuterXml;
 						if (delete) 
 						{
-							this.RemoveContent(excl);
+							this.RemoveContent(oldXml);
 						}
 						else 
 						{
-							this.ReplaceContent(excl, node.OuterXml);
+							this.ReplaceContent(oldXml, node.OuterXml);
 						}
 					}
 				}

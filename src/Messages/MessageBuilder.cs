@@ -36,45 +36,45 @@ namespace fCMS.Messages
 
 		public static XmlDocument getOkFolderCreated(BaseStorageInfo info)
 		{
-			XmlDocument err = new XmlDocument();
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"ok\" name=\"" + EscapeAttribute(info.Name) + "\"/>";
-			err.LoadXml(strXmlErr);
-			return err;
+			XmlDocument doc = new XmlDocument();
+			string strXml = "<?xml version=\"1.0\"?><fb status=\"ok\" name=\"" + EscapeAttribute(info.Name) + "\"/>";
+			doc.LoadXml(strXml);
+			return doc;
 		}
 
 		public static XmlDocument getOkItemDeleted(BaseStorageInfo info)
 		{
-			XmlDocument err = new XmlDocument();
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"ok\" deleted=\"" + info.Type.ToString().ToLower() + "\"/>";
+			XmlDocument doc = new XmlDocument();
+			string strXml = "<?xml version=\"1.0\"?><fb status=\"ok\" deleted=\"" + info.Type.ToString().ToLower() + "\"/>";
 
-			err.LoadXml(strXmlErr);
-			return err;
+			doc.LoadXml(strXml);
+			return doc;
 		}
 
 		public static XmlDocument getOkListItems(BaseStorageInfo[] items)
 		{
 			XmlDocument xml = new XmlDocument();
 
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"ok\">";
+			string strXml = "<?xml version=\"1.0\"?><fb status=\"ok\">";
 			foreach(BaseStorageInfo item in items)
 			{
-				strXmlErr += "<item type=\"" + item.Type.ToString().ToLower() + "\" name=\"" + EscapeAttribute(item.Name) + "\"";
+				strXml += "<item type=\"" + item.Type.ToString().ToLower() + "\" name=\"" + EscapeAttribute(item.Name) + "\"";
 				if (item.Type == StorageType.File)
-					strXmlErr += " size=\"" + ((FileItemInfo)item).Size + "\"";
-				strXmlErr += "/>";
+					strXml += " size=\"" + ((FileItemInfo)item).Size + "\"";
+				strXml += "/>";
 			}
-			strXmlErr += "</fb>";
+			strXml += "</fb>";
 
-			xml.LoadXml(strXmlErr);
+			xml.LoadXml(strXml);
 			return xml;
 		}
 
 		public static XmlDocument getFileUploaded(BaseStorageInfo info)
 		{
-			XmlDocument err = new XmlDocument();
-			string strXmlErr = "<?xml version=\"1.0\"?><fb status=\"200\" errorMsg=\"" + EscapeAttribute(info.Name) + " was successfully uploaded!\"/>";
-			err.LoadXml(strXmlErr);
-			return err;
+			XmlDocument doc = new XmlDocument();
+			string strXml = "<?xml version=\"1.0\"?><fb status=\"200\" errorMsg=\"" + EscapeAttribute(info.Name) + " was successfully uploaded!\"/>";
+			doc.LoadXml(strXml);
+			return doc;
 		}
 
 		public static XmlDocument getUploadXmlError(ErrorCodes errorCode)

@@ -34,8 +34,8 @@ namespace fCMS.Session
 		public static UserInfo CreateNewSession(string sessionID)
 		{
 			System.Guid g = System.Guid.NewGuid();
-			string crc = g.ToString().Replace("-","");
-			UserInfo info = new UserInfo(sessionID,crc);
+			string hashCode = g.ToString().Replace("-","");
+			UserInfo info = new UserInfo(sessionID,hashCode);
 
 			lock (list)
 			{

@@ -327,9 +327,9 @@ namespace fCMS.Storage
 				return er;
 			// Both sides are upper-cased and normalised the same way, so the user's own root
 			// folder is refused whatever case or slashes the client sends.
-			string assumed = getFolder(ui.RootFolder.FolderName.ToUpper());
-			string foldername = getFolder(folderName.ToUpper());
-			if(assumed==foldername)
+			string rootPath = getFolder(ui.RootFolder.FolderName.ToUpper());
+			string folderPath = getFolder(folderName.ToUpper());
+			if(rootPath==folderPath)
 			{
 				er = ErrorCodes.CantDeleteRoot;
 			}
