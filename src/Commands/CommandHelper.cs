@@ -150,7 +150,7 @@ namespace fCMS.Commands
 					{
 						string folderName = info.FolderName;
 						folderName = commandInfo.UserInformation.RootFolder.FolderName + folderName;
-						Response = Response = fCMS.Storage.FileHelper.DeleteFile(info.FileName, folderName, commandInfo.UserInformation.HashCode);
+						Response = fCMS.Storage.FileHelper.DeleteFile(info.FileName, folderName, commandInfo.UserInformation.HashCode);
 					} 
 					else 
 					{
@@ -265,7 +265,7 @@ namespace fCMS.Commands
 					if (Response == ErrorCodes.Success)
 					{
 						string fileName = info.FileName;
-						info.FileStream.Seek(0,0);
+						info.FileStream.Seek(0, System.IO.SeekOrigin.Begin);
 						int fileSize = (int)info.FileStream.Length;
 						return MessageBuilder.getFileUploaded(new FileItemInfo(fileName, fileSize));
 					}

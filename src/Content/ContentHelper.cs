@@ -169,7 +169,7 @@ namespace fCMS.Content
 						FieldInfo op = oldNodes[i] as FieldInfo;
 						if (fi.ParentNode == op.ParentNode && fi.NodeName == op.NodeName)
 						{
-							(oldNodes[i] as FieldInfo).UpdateContent(fi.NodeContent);
+							op.UpdateContent(fi.NodeContent);
 							updated = true;
 							break;
 						}

@@ -106,7 +106,7 @@ namespace fCMS.Parsers
 			string name = System.Reflection.Assembly.GetExecutingAssembly().FullName;
 			string app = name.Split(',')[1].Split('=')[1];
 			string framework = Environment.Version.ToString();
-			string machine = Environment.MachineName.ToString();
+			string machine = Environment.MachineName;
 			string os = Environment.OSVersion.ToString();
 			string user = Environment.UserDomainName + "/" + Environment.UserName;
 			string assembly = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;

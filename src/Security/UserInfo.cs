@@ -77,7 +77,7 @@ namespace fCMS.Security
 								bool allowUpload = node.SelectSingleNode("upload").InnerText.ToUpper() == "TRUE";
 								bool allowDelete = node.SelectSingleNode("delete").InnerText.ToUpper()  == "TRUE";
 								bool allowPreview = node.SelectSingleNode("preview").InnerText.ToUpper() == "TRUE";
-								if (allowUpload && allowDelete != false)
+								if (allowUpload && allowDelete)
 								{	
 									fPermission = FilePermissions.Full;
 								}

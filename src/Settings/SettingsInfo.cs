@@ -108,7 +108,7 @@ namespace fCMS.Settings
 		public static string GetErrorMessage(ErrorCodes errorCode)
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.Load( appRootFolder + @"\config\config.xml" );
+			doc.Load( GetConfigXml() );
 			
 			XmlNode errorNode = doc.SelectSingleNode("//errors");
 			XmlNode currentError = errorNode.SelectSingleNode("e[@key='" + errorCode + "']");

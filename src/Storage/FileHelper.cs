@@ -462,7 +462,7 @@ namespace fCMS.Storage
 			{
 				// Permission is looked up on the folder name as sent. The disk path is built from
 				// the user's root folder plus that name.
-				FilePermissions fp = FileHelper.getPermissions((commandInfo as fCMS.Commands.BrowserInfo).FolderName, hashCode);
+				FilePermissions fp = FileHelper.getPermissions((commandInfo as BrowserInfo).FolderName, hashCode);
 				if(fp==FilePermissions.Upload || fp==FilePermissions.Full)
 				{
 					string folderPath = getFolder(commandInfo.UserInformation.RootFolder.FolderName + (commandInfo as BrowserInfo).FolderName);

@@ -122,7 +122,7 @@ namespace fCMS.Web
 
 		protected void DoLogin(FlashLoginParser parser)
 		{
-            LoginInfo lInfo = parser.ParseStream( Request.InputStream) as LoginInfo;
+            LoginInfo lInfo = parser.ParseStream( Request.InputStream);
 			CommandHelper ch = new CommandHelper(lInfo);
 			lInfo.Request = Request;
             // The user goes through SessionHelper.UpdateUser both before and after the command,
@@ -157,9 +157,9 @@ namespace fCMS.Web
 
 		protected void DoRedirect(FlashRedirectParser parser)
 		{
-			string xmlmovie = Request.QueryString["movie"];
+			string movieUrl = Request.QueryString["movie"];
 			// The movie query value is passed to the parser exactly as received.
-			parser.MovieUrl = xmlmovie;
+			parser.MovieUrl = movieUrl;
 			Response.Write(parser.GenerateContent());
 		}
 
