@@ -418,8 +418,6 @@ namespace fCMS.Storage
 					using(FileStream fileStream = new FileStream(fileName, FileMode.CreateNew, FileAccess.Write))
 					{
 						fileStream.Write(ContentData, 0, size);
-						fileStream.Flush();
-						fileStream.Close();
 					}
 					binaryReader.Close();
 					stream.Seek(0, SeekOrigin.Begin);
