@@ -158,6 +158,19 @@ namespace fCMS.Security
 		}// Assign
 
 
+		/// <summary>
+		/// Appends a slash and collapses each run of slashes into one, so "/a//b" becomes "/a/b/".
+		/// </summary>
+		private static string endWithSlash(string path)
+		{
+			string result = path + "/";
+			while (result.IndexOf("//") >= 0)
+			{
+				result = result.Replace("//", "/");
+			}
+			return result;
+		}
+
 		public FilePermissions GetPermission(string foldername)
 		{
 			if (RootFolder == null)
@@ -165,17 +178,13 @@ namespace fCMS.Security
 				return FilePermissions.None;
 			}
 			// Both sides end with one slash, so "/a" matches "/a/b" but not "/ab".
-			string folder = RootFolder.FolderName + foldername + "/";
-			while (folder.IndexOf("//") >= 0)
-			{
-				folder = folder.Replace("//", "/");
-			}
+			string folder = endWithSlash(RootFolder.FolderName + foldername);
 			FilePermissions permission = FilePermissions.None;
 			int matched = -1;
 			// The most specific folder wins, so a subfolder's entry outranks the root's.
 			foreach (PermissionInfo p in this.Permissions)
 			{
-				string f = (p.FolderName + "/").Replace("//", "/").ToUpper();
+				string f = endWithSlash(p.FolderName).ToUpper();
 				if (folder.Length >= f.Length)
 				{
 					string rel = folder.Substring(0, f.Length).ToUpper();
